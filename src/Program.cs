@@ -112,7 +112,18 @@ namespace connect_kiosk
         // console when there is one, otherwise show the message in a box.
         private static void Report(string message)
         {
-            if (AttachConsole(-1))
+            bool console;
+            try
+            {
+                console = AttachConsole(-1);
+            }
+            catch (Exception)
+            {
+                // No kernel32 (Mono beyond Windows): the process already has the console it was started from.
+                console = true;
+            }
+
+            if (console)
             {
                 Console.WriteLine();
                 Console.WriteLine(message);
