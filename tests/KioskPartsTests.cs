@@ -10,14 +10,16 @@ namespace connect_kiosk.Tests
         [Fact]
         public void CurtainCoversTheSwapThenSweepsAway()
         {
-            var window = new Form { ClientSize = new Size(400, 300) };
-            var page = new Panel { Dock = DockStyle.Fill };
-            var curtain = new Curtain { Visible = false };
-            window.Controls.Add(page);
-            window.Controls.Add(curtain);
-
-            Ui.Run(window, async () =>
+            Ui.Run(() =>
             {
+                var window = new Form { ClientSize = new Size(400, 300) };
+                window.Controls.Add(new Panel { Dock = DockStyle.Fill });
+                window.Controls.Add(new Curtain { Visible = false });
+                return window;
+            }, async window =>
+            {
+                Panel page = Ui.Find<Panel>(window);
+                Curtain curtain = Ui.Find<Curtain>(window);
                 bool covered = false, after = false;
                 curtain.Sweep(
                     () => { covered = curtain.Visible && curtain.Bounds == window.ClientRectangle; page.BringToFront(); },

@@ -25,10 +25,9 @@ namespace connect_kiosk.Tests
             // Out of reach, so the remembered sign-in waits rather than opening the kiosk.
             SecureConfig.WriteVault(UnreachableDb);
 
-            var form = new Form1();
             try
             {
-                Ui.Run(form, async () =>
+                Ui.Run(() => new Form1(), async form =>
                 {
                     SettingsForm settings = null;
                     Ui.Click(Ui.Button(form, "Settings"));
@@ -77,8 +76,7 @@ namespace connect_kiosk.Tests
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
             File.WriteAllBytes(video, new byte[] { 4, 5, 6 });
 
-            var settings = new SettingsForm(LocalSettings.Load());
-            Ui.Run(settings, async () =>
+            Ui.Run(() => new SettingsForm(LocalSettings.Load()), async settings =>
             {
                 var drop = new DataObject(DataFormats.FileDrop, new[] { photo, video });
                 Ui.Protected(settings, typeof(Control), "OnDragDrop", new DragEventArgs(drop, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));

@@ -18,8 +18,7 @@ namespace connect_kiosk.Tests
         [Fact]
         public void SigningInOpensTheKioskAndItsPasswordLeadsBackToTheSignInWindow()
         {
-            var form = new Form1();
-            Ui.Run(form, async () =>
+            Ui.Run(() => new Form1(), async form =>
             {
                 await Ui.Until(() => Ui.Find<StatusPill>(form).Text.StartsWith("Connected"), "the link check");
 
@@ -52,8 +51,7 @@ namespace connect_kiosk.Tests
         public void RefusedSignInSaysWhyAndForgetsTheRememberedLogin()
         {
             SavedLogin.Save("Test.Kiosk", Password);
-            var form = new Form1();
-            Ui.Run(form, async () =>
+            Ui.Run(() => new Form1(), async form =>
             {
                 await Ui.Until(() => Ui.Find<StatusPill>(form).Text.StartsWith("Connected"), "the link check");
                 Ui.Field(form, "USERNAME").Text = "Test.Kiosk";
@@ -75,8 +73,7 @@ namespace connect_kiosk.Tests
         public void UnreachableServerHoldsTheSignInButton()
         {
             SecureConfig.WriteVault(UnreachableDb);
-            var form = new Form1();
-            Ui.Run(form, async () =>
+            Ui.Run(() => new Form1(), async form =>
             {
                 StatusPill pill = Ui.Find<StatusPill>(form);
                 await Ui.Until(() => pill.Text == "PRINOVIO server unreachable", "the link check");
@@ -94,8 +91,7 @@ namespace connect_kiosk.Tests
             SavedLogin.Save("Test.Kiosk", Password);
             SecureConfig.WriteVault(UnreachableDb);
 
-            var form = new Form1();
-            Ui.Run(form, async () =>
+            Ui.Run(() => new Form1(), async form =>
             {
                 NoticeBar notice = Ui.Find<NoticeBar>(form);
                 await Ui.Until(() => notice.Text.StartsWith("Will open the dashboard automatically"), "the armed open");
@@ -115,8 +111,7 @@ namespace connect_kiosk.Tests
         [Fact]
         public void HelpShowsTheConnectionAndTheLog()
         {
-            var form = new Form1();
-            Ui.Run(form, async () =>
+            Ui.Run(() => new Form1(), async form =>
             {
                 await Ui.Until(() => Ui.Find<StatusPill>(form).Text.StartsWith("Connected"), "the link check");
                 Ui.Press(form, Keys.F1);

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using connect_kiosk.Backend;
@@ -53,32 +55,60 @@ namespace connect_kiosk.Tests
         }
     }
 
-    /// <summary>Drives the windows on a message loop, the way Program runs them.</summary>
+    /// <summary>
+    /// Drives the windows on one message loop thread of their own, the way Program runs them,
+    /// away from the test runner's synchronisation context.
+    /// </summary>
     internal static class Ui
     {
-        public static void Run(Form form, Func<Task> script, int timeoutSeconds = 90)
+        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+        private static string _waitingFor;
+
+        static Ui()
+        {
+            var thread = new Thread(() => { foreach (Action item in Work.GetConsumingEnumerable()) item(); }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
+        /// <summary>Creates the window on the UI thread, runs it, and drives it with script.</summary>
+        public static void Run<T>(Func<T> create, Func<T, Task> script, int timeoutSeconds = 90) where T : Form
         {
             Exception failure = null;
-            form.Shown += async (s, e) =>
+            _waitingFor = "the window to open";
+            var done = new ManualResetEventSlim();
+            Work.Add(() =>
             {
-                try { await script(); }
-                catch (Exception ex) { failure = ex; }
-                finally { Application.Exit(); }
-            };
+                try
+                {
+                    T form = create();
+                    form.Shown += async (s, e) =>
+                    {
+                        try { await script(form); _waitingFor = "the windows to close"; }
+                        catch (Exception ex) { failure = ex; }
+                        finally { Application.Exit(); }
+                    };
+                    Application.Run(form);
+                }
+                catch (Exception ex)
+                {
+                    failure = failure ?? ex;
+                }
+                finally
+                {
+                    done.Set();
+                }
+            });
 
-            // A window stuck in a dialog would hold the whole run up; ending the test host makes it a failure.
-            using (new System.Threading.Timer(_ => Environment.FailFast("A window test did not finish in " + timeoutSeconds + " s"),
-                null, timeoutSeconds * 1000, System.Threading.Timeout.Infinite))
-            {
-                Application.Run(form);
-            }
-
+            if (!done.Wait(timeoutSeconds * 1000))
+                throw new TimeoutException("The window test did not finish in " + timeoutSeconds + " s, waiting for " + _waitingFor);
             if (failure != null)
                 throw failure;
         }
 
         public static async Task Until(Func<bool> condition, string what, int seconds = 30)
         {
+            _waitingFor = what;
             DateTime deadline = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
             {

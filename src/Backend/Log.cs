@@ -9,6 +9,9 @@ namespace connect_kiosk.Backend
     {
         private static readonly object Gate = new object();
 
+        // No byte-order mark, so the file opens as plain text wherever support reads it.
+        private static readonly Encoding Text = new UTF8Encoding(false);
+
         public static string Path
         {
             get { return System.IO.Path.Combine(AppInfo.DataDirectory, "vantage.log"); }
@@ -28,7 +31,7 @@ namespace connect_kiosk.Backend
                     line += Environment.NewLine + "    " + error.ToString().Replace(Environment.NewLine, Environment.NewLine + "    ");
 
                 lock (Gate)
-                    File.AppendAllText(Path, line + Environment.NewLine, Encoding.UTF8);
+                    File.AppendAllText(Path, line + Environment.NewLine, Text);
             }
             catch (Exception)
             {
