@@ -59,7 +59,11 @@ namespace connect_kiosk.Backend
 
         public bool HasPlayableItems
         {
-            get { return Items.Any(i => i.Enabled && System.IO.File.Exists(Path.Combine(MediaFolder, i.File))); }
+            get
+            {
+                string media = MediaFolder;
+                return Items.Any(i => i.Enabled && System.IO.File.Exists(Path.Combine(media, i.File)));
+            }
         }
 
         public static SignageLibrary Load()

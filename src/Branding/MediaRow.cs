@@ -111,7 +111,7 @@ namespace connect_kiosk.Branding
             string timing = _item.Seconds > 0 ? "Shows for " + _item.Seconds + " s" : "Shows for the default " + _defaultSeconds + " s";
             Theme.Draw(g, _item.Enabled ? timing : "Switched off", Theme.Body(8.5f), new Rectangle(86, 34, textWidth, 20),
                 Theme.Faint, TextFormatFlags.EndEllipsis);
-            Theme.Draw(g, "s", Theme.Body(9f), new Point(_seconds.Right + 6, (Height - 16) / 2), Theme.Muted, TextFormatFlags.Default);
+            Theme.Draw(g, _seconds.Suffix, Theme.Body(9f), new Point(_seconds.Right + 6, (Height - 16) / 2), Theme.Muted, TextFormatFlags.Default);
         }
     }
 }

@@ -112,12 +112,6 @@ namespace connect_kiosk.Branding
             base.OnMouseDown(e);
         }
 
-        protected override void OnMouseWheel(MouseEventArgs e)
-        {
-            Value = _value + Math.Sign(e.Delta);
-            base.OnMouseWheel(e);
-        }
-
         protected override void OnPaintBackground(PaintEventArgs e)
         {
             Theme.PaintInherited(e.Graphics, this);

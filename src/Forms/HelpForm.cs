@@ -29,6 +29,7 @@ namespace connect_kiosk.Forms
 
             Controls.Add(_backdrop);
             _backdrop.Paint += PaintHeader;
+            _backdrop.Controls.Add(new LogoTile { Bounds = new Rectangle(36, 34, 56, 56) });
 
             int y = 134;
             y = AddSection(y, "Signing in",
@@ -113,17 +114,6 @@ namespace connect_kiosk.Forms
             Graphics g = e.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
 
-            Rectangle chip = new Rectangle(36, 34, 56, 56);
-            using (GraphicsPath p = Theme.RoundedRect(chip, 12))
-            {
-                using (SolidBrush b = new SolidBrush(Theme.LogoNavy)) g.FillPath(b, p);
-                if (Assets.Logo != null)
-                {
-                    g.SetClip(p);
-                    g.DrawImage(Assets.Logo, chip);
-                    g.ResetClip();
-                }
-            }
             Theme.Draw(g, "Help", Theme.Display(15f, FontStyle.Bold), new Rectangle(106, 34, 440, 28), Theme.Text, TextFormatFlags.VerticalCenter);
             Theme.Draw(g, "PRINOVIO Connect Vantage " + AppInfo.Version, Theme.Body(9.5f), new Rectangle(106, 62, 440, 24),
                 Theme.Muted, TextFormatFlags.VerticalCenter);
