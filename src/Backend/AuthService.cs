@@ -51,7 +51,7 @@ namespace connect_kiosk.Backend
                 return new AuthResult
                 {
                     Source = "configuration",
-                    Message = "This PC has no PRINOVIO Connect server set up yet. Ask your PRINOVIO contact to set it up."
+                    Message = SecureConfig.NotSetUpMessage
                 };
             }
 

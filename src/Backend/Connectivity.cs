@@ -53,7 +53,7 @@ namespace connect_kiosk.Backend
                 return new LinkStatus
                 {
                     State = ServerLinkState.NoInternet,
-                    Message = "This PC has no PRINOVIO Connect server set up yet. Ask your PRINOVIO contact to set it up."
+                    Message = SecureConfig.NotSetUpMessage
                 };
             }
 
