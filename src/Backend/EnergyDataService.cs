@@ -99,7 +99,7 @@ namespace connect_kiosk.Backend
         {
             string connectionString = SecureConfig.ReadConnectionString();
             if (connectionString == null)
-                throw new InvalidOperationException("No PRINOVIO Connect server is set up on this PC.");
+                throw new InvalidOperationException(SecureConfig.NotSetUpMessage);
 
             DateTime today = DateTime.Today;
             var points = new List<EnergyPoint>();

@@ -14,7 +14,7 @@ namespace connect_kiosk.Backend
     {
         private const string SettingKey = "Vantage.Db";
 
-        /// <summary>What the person at the screen is told when ReadConnectionString finds nothing.</summary>
+        /// <summary>What the screen and the log say when ReadConnectionString finds nothing.</summary>
         public const string NotSetUpMessage = "This PC has no PRINOVIO Connect server set up yet. Ask your PRINOVIO contact to set it up.";
 
         // Ties protected values to Vantage, so no other program's data can be mistaken for them.
