@@ -48,6 +48,28 @@ namespace connect_kiosk.Tests
         }
 
         [Fact]
+        public void PasswordFieldShowsItsPlaceholderUntilTypedAndTheEyeMasksItAgain()
+        {
+            Ui.Run(() => new Form1(), form =>
+            {
+                PrinovioTextField field = Ui.Field(form, "PASSWORD");
+                Label placeholder = Ui.Find<Label>(field, l => l.Text == "Your password");
+                Assert.True(placeholder.Visible);
+                Assert.True(field.Controls.GetChildIndex(placeholder) < field.Controls.GetChildIndex(field.Input));
+
+                field.Text = Password;
+                Assert.False(placeholder.Visible);
+
+                var eye = new MouseEventArgs(MouseButtons.Left, 1, field.Width - 20, field.Height - 20, 0);
+                Ui.Protected(field, typeof(Control), "OnMouseDown", eye);
+                Assert.False(field.Input.UseSystemPasswordChar);
+                Ui.Protected(field, typeof(Control), "OnMouseDown", eye);
+                Assert.True(field.Input.UseSystemPasswordChar);
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
         public void RefusedSignInSaysWhyAndForgetsTheRememberedLogin()
         {
             SavedLogin.Save("Test.Kiosk", Password);

@@ -284,7 +284,10 @@ namespace connect_kiosk.Forms
                 _web.CoreWebView2.NavigationStarting += OnNavigationStarting;
                 _web.CoreWebView2.NewWindowRequested += OnNewWindowRequested;
                 _web.CoreWebView2.ProcessFailed += OnProcessFailed;
-                _web.CoreWebView2.DocumentTitleChanged += (s, e) => _bar.SetPageTitle(_web.CoreWebView2.DocumentTitle);
+                _web.CoreWebView2.DocumentTitleChanged += (s, e) =>
+                {
+                    if (_current == KioskPage.Dashboard) _bar.SetPageTitle(_web.CoreWebView2.DocumentTitle);
+                };
 
                 _web.CoreWebView2.WebMessageReceived += OnWebMessageReceived;
                 await _web.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(ShortcutRelayScript);
@@ -450,8 +453,9 @@ namespace connect_kiosk.Forms
             if (_exiting || !_settings.CyclePages || _switching || _awaitingCaptcha)
                 return;
 
+            // A rotation of one page still has to bring that page up once, when it isn't the dashboard.
             var rotation = Rotation();
-            if (rotation.Count < 2)
+            if (rotation.Count < 2 && rotation[0] == _current)
                 return;
 
             var index = rotation.IndexOf(_current);
@@ -937,13 +941,14 @@ namespace connect_kiosk.Forms
             _loginAttempts = 0;
             _triedSessionHandler = false;
 
-            if (_current == KioskPage.Graph)
+            // While the overlay is up the dashboard itself is down, whichever page is on screen.
+            if (_current == KioskPage.Graph && !_overlay.Visible)
             {
                 _ = PrepareGraphAsync();
                 return;
             }
 
-            if (_current == KioskPage.Signage)
+            if (_current == KioskPage.Signage && !_overlay.Visible)
             {
                 _ = PrepareSignageAsync();
                 return;

@@ -153,7 +153,8 @@ function prepare(item) {
       var img = new Image();
       img.src = item.src;
       if (img.decode) {
-        img.decode().then(function () { done(img); }).catch(function () { done(img); });
+        // decode() can also refuse a large photo that still shows, so only an image that never loaded is skipped.
+        img.decode().then(function () { done(img); }).catch(function () { done(img.naturalWidth > 0 ? img : null); });
       } else {
         img.onload = function () { done(img); };
         img.onerror = function () { done(null); };
@@ -172,6 +173,9 @@ function show(el, item) {
   void back.offsetWidth;
 
   back.classList.add('on');
+  // The layer going out keeps its element until it is reused, so a video there is stopped now.
+  var leaving = layers[front].querySelector('video');
+  if (leaving) leaving.pause();
   layers[front].classList.remove('on');
   front = 1 - front;
 

@@ -13,11 +13,12 @@ namespace connect_kiosk.Branding
     {
         private readonly TextBox _box = new TextBox();
         private readonly Label _caption = new Label();
+        private readonly Label _placeholder = new Label();
         private bool _focused;
         private bool _revealHover;
         private bool _revealOn;
 
-        public string Placeholder { get; set; } = string.Empty;
+        public string Placeholder { get { return _placeholder.Text; } set { _placeholder.Text = value; } }
 
         public TextBox Input { get { return _box; } }
 
@@ -25,7 +26,8 @@ namespace connect_kiosk.Branding
 
         public bool IsPassword
         {
-            get { return _box.UseSystemPasswordChar; }
+            // While revealed the box shows its text, but the field is still a password field.
+            get { return _box.UseSystemPasswordChar || _revealOn; }
             set { _box.UseSystemPasswordChar = value; PerformLayout(); Invalidate(); }
         }
 
@@ -50,13 +52,24 @@ namespace connect_kiosk.Branding
             _caption.Location = new Point(2, 0);
             Controls.Add(_caption);
 
+            // The box is opaque, so the placeholder is a label over it while it is empty.
+            _placeholder.BackColor = Theme.Field;
+            _placeholder.ForeColor = Theme.Faint;
+            _placeholder.Font = Theme.Body(11.5f);
+            _placeholder.TextAlign = ContentAlignment.MiddleLeft;
+            _placeholder.AutoEllipsis = true;
+            _placeholder.UseMnemonic = false;
+            _placeholder.Cursor = Cursors.IBeam;
+            _placeholder.MouseDown += (s, e) => _box.Focus();
+            Controls.Add(_placeholder);
+
             _box.BorderStyle = BorderStyle.None;
             _box.BackColor = Theme.Field;
             _box.ForeColor = Theme.Text;
             _box.Font = Theme.Body(11.5f);
             _box.GotFocus += (s, e) => { _focused = true; Invalidate(); };
             _box.LostFocus += (s, e) => { _focused = false; Invalidate(); };
-            _box.TextChanged += (s, e) => Invalidate();
+            _box.TextChanged += (s, e) => { _placeholder.Visible = _box.TextLength == 0; Invalidate(); };
             Controls.Add(_box);
         }
 
@@ -84,6 +97,7 @@ namespace connect_kiosk.Branding
                            f.Y + (f.Height - _box.PreferredHeight) / 2 + 1,
                            System.Math.Max(10, f.Width - pad - rightInset),
                            _box.PreferredHeight);
+            _placeholder.Bounds = new Rectangle(_box.Left - 2, f.Y + 2, _box.Width, f.Height - 4);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -137,12 +151,6 @@ namespace connect_kiosk.Branding
                     g.FillPath(fill, path);
                     g.DrawPath(border, path);
                 }
-            }
-
-            if (_box.TextLength == 0 && !string.IsNullOrEmpty(Placeholder))
-            {
-                Rectangle ph = new Rectangle(_box.Left - 2, f.Y, _box.Width, f.Height);
-                Theme.Draw(g, Placeholder, _box.Font, ph, Theme.Faint, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
             }
 
             if (IsPassword)
