@@ -34,7 +34,7 @@ namespace connect_kiosk.Tests
                     await Ui.Until(() => (settings = Ui.Open<SettingsForm>()) != null, "Settings");
                     Ui.Click(Check(settings, "Rotate between pages"));
                     Ui.Click(Ui.Button(settings, "Cancel"));
-                    await Ui.Until(() => Ui.Open<SettingsForm>() == null, "Settings to close");
+                    await Ui.Until(() => settings.IsDisposed, "Settings to close");
                     Assert.True(LocalSettings.Load().CyclePages);
 
                     Ui.Click(Ui.Button(form, "Settings"));
@@ -49,7 +49,7 @@ namespace connect_kiosk.Tests
                     Ui.Protected(fit, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, fit.Width - 20, fit.Height / 2, 0));
 
                     Ui.Click(Ui.Button(settings, "Save"));
-                    await Ui.Until(() => Ui.Open<SettingsForm>() == null, "Settings to close");
+                    await Ui.Until(() => settings.IsDisposed, "Settings to close");
 
                     LocalSettings saved = LocalSettings.Load();
                     Assert.False(saved.CyclePages);

@@ -145,7 +145,8 @@ namespace connect_kiosk.Tests
                 Assert.Contains(texts, t => t.Contains(Log.Path));
 
                 Ui.Press(help, Keys.Escape);
-                await Ui.Until(() => Ui.Open<HelpForm>() == null, "help to close");
+                // Disposed once ShowDialog has returned; leaving the open forms comes before that.
+                await Ui.Until(() => help.IsDisposed, "help to close");
             });
         }
     }
