@@ -97,7 +97,8 @@ namespace connect_kiosk.Branding
                            f.Y + (f.Height - _box.PreferredHeight) / 2 + 1,
                            System.Math.Max(10, f.Width - pad - rightInset),
                            _box.PreferredHeight);
-            _placeholder.Bounds = new Rectangle(_box.Left - 2, f.Y + 2, _box.Width, f.Height - 4);
+            // Starts just right of the caret, so the caret still shows in the empty box.
+            _placeholder.Bounds = new Rectangle(_box.Left + 3, f.Y + 2, _box.Width - 3, f.Height - 4);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
